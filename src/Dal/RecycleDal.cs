@@ -172,7 +172,7 @@ namespace RaldaZa.Framework.FileRecycle.Dal
             // The match needs both OriginalName and Crc. A record saved without a Crc has NULL
             // there, so it never matches.
             var strsql = string.Format("select ID from RecycleDal where OriginalName='{0}' and Crc='{1}'",
-                RecycleDalUtils.ReplaceSQLChar(model.OriginalName), EscapeSql(model.Crc));
+                EscapeSql(model.OriginalName), EscapeSql(model.Crc));
             object obj = _sqliteHelper.ExecuteScalar(strsql);
             return (obj != null && !(obj is DBNull));
         }
@@ -219,7 +219,7 @@ namespace RaldaZa.Framework.FileRecycle.Dal
             if (!string.IsNullOrEmpty(model.OriginalName))
             {
                 str += "OriginalName,";
-                str1 += "'" + RecycleDalUtils.ReplaceSQLChar(model.OriginalName) + "',";
+                str1 += "'" + EscapeSql(model.OriginalName) + "',";
             }
             if (!string.IsNullOrEmpty(model.Name))
             {
@@ -255,7 +255,7 @@ namespace RaldaZa.Framework.FileRecycle.Dal
         {
             StringBuilder strSql = new StringBuilder();
             strSql.Append("update RecycleDal set ");
-            strSql.Append("OriginalName='" + RecycleDalUtils.ReplaceSQLChar(model.OriginalName) + "',");
+            strSql.Append("OriginalName='" + EscapeSql(model.OriginalName) + "',");
             strSql.Append("Name='" + EscapeSql(model.Name) + "'");
             strSql.Append(string.Format(" where ID={0}", model.ID));
             int rows = _sqliteHelper.ExecuteNonQuery(strSql.ToString());
