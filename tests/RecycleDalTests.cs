@@ -54,7 +54,7 @@ namespace RaldaZa.Framework.FileRecycle.Tests
         public void OldFilesAreUpgraded()
         {
             var v0 = NewFile("v0.db");
-            new DbHelp(DbProviderType.SqLite, DbHelpUtil2.GetSqliteConnectionString(v0))
+            new DbHelp(DbProviderType.SqLite, DbHelpUtil.GetSqliteConnectionString(v0))
                 .ExecuteNonQuery("CREATE TABLE [RecycleDal] ([ID] int, [Name] text, [OriginalName] text, [DT] DATETIME)");
             var dal = new RecycleDal(v0, "");
             Assert.Equal(2, dal.GetVer());
@@ -63,7 +63,7 @@ namespace RaldaZa.Framework.FileRecycle.Tests
             Assert.Equal("a", dal.GetNameByCrc2("d1"));
 
             var v1 = NewFile("v1.db");
-            var db = new DbHelp(DbProviderType.SqLite, DbHelpUtil2.GetSqliteConnectionString(v1));
+            var db = new DbHelp(DbProviderType.SqLite, DbHelpUtil.GetSqliteConnectionString(v1));
             db.ExecuteNonQuery("CREATE TABLE [RecycleDal] ([ID] int, [Name] text, [OriginalName] text, [DT] DATETIME, [Crc] text)");
             db.ExecuteNonQuery("CREATE TABLE [Ver] ([Ver] int)");
             db.ExecuteNonQuery("insert into ver(ver) values(1)");

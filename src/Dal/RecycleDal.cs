@@ -44,7 +44,7 @@ namespace RaldaZa.Framework.FileRecycle.Dal
             // Must be read before the DbHelp is built, since opening the connection may create the
             // file and hide that it is new.
             var isNewDb = !System.IO.File.Exists(path);
-            _sqliteHelper = new DbHelp(DbProviderType.SqLite, DbHelpUtil2.GetSqliteConnectionString(path, pwd));
+            _sqliteHelper = new DbHelp(DbProviderType.SqLite, DbHelpUtil.GetSqliteConnectionString(path, pwd));
             if (isNewDb)
             {
                 // A fresh database gets the full current schema and is stamped with DbVer here, so

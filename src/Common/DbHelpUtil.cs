@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 
 namespace RaldaZa.Framework.FileRecycle.Common
 {
-    internal static class DbHelpUtil2
+    internal static class DbHelpUtil
     {
         internal static DbProviderFactory GetDbProviderFactory(string providername)
         {
