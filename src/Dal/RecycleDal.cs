@@ -210,40 +210,40 @@ namespace RaldaZa.Framework.FileRecycle.Dal
         {
 
             StringBuilder strSql = new StringBuilder();
-            string str = string.Empty;
-            string str1 = string.Empty;
+            string fieldSql = string.Empty;
+            string valueSql = string.Empty;
             strSql.Append("insert into RecycleDal(");
-            str += "ID,";
+            fieldSql += "ID,";
             // ID is quoted as text. SQLite's integer affinity on the column stores it as a number.
-            str1 += "'" + model.ID.ToString() + "',";
+            valueSql += "'" + model.ID.ToString() + "',";
             if (!string.IsNullOrEmpty(model.OriginalName))
             {
-                str += "OriginalName,";
-                str1 += "'" + EscapeSql(model.OriginalName) + "',";
+                fieldSql += "OriginalName,";
+                valueSql += "'" + EscapeSql(model.OriginalName) + "',";
             }
             if (!string.IsNullOrEmpty(model.Name))
             {
-                str += "Name,";
-                str1 += "'" + EscapeSql(model.Name) + "',";
+                fieldSql += "Name,";
+                valueSql += "'" + EscapeSql(model.Name) + "',";
             }
             if (!string.IsNullOrEmpty(model.Crc))
             {
-                str += "Crc,";
-                str1 += "'" + EscapeSql(model.Crc) + "',";
+                fieldSql += "Crc,";
+                valueSql += "'" + EscapeSql(model.Crc) + "',";
             }
             if (!string.IsNullOrEmpty(model.Crc2))
             {
-                str += "Crc2,";
-                str1 += "'" + EscapeSql(model.Crc2) + "',";
+                fieldSql += "Crc2,";
+                valueSql += "'" + EscapeSql(model.Crc2) + "',";
             }
-            str += "DT,";
-            str1 += "datetime('now'),";
+            fieldSql += "DT,";
+            valueSql += "datetime('now'),";
             // Each part ends with a comma, and the trailing one is trimmed here. The column and
             // value lists grow in the same order, so they stay aligned.
-            strSql.Append(str.TrimEnd(','));
+            strSql.Append(fieldSql.TrimEnd(','));
             strSql.Append(")");
             strSql.Append(" values (");
-            strSql.Append(str1.TrimEnd(','));
+            strSql.Append(valueSql.TrimEnd(','));
             strSql.Append(")");
 
             return strSql.ToString();
