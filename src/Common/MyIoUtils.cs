@@ -14,17 +14,17 @@ namespace RaldaZa.Framework.FileRecycle.Common
         {
             IList<DriveInfoModel> diModelList = new List<DriveInfoModel>();
             DriveInfo[] drives = DriveInfo.GetDrives();
-            foreach (DriveInfo _value in drives)
+            foreach (DriveInfo drive in drives)
             {
-                if (_value.DriveType == DriveType.Fixed && _value.IsReady)
+                if (drive.DriveType == DriveType.Fixed && drive.IsReady)
                 {
                     DriveInfoModel diModel = new DriveInfoModel()
                     {
-                        DriveFormat = _value.DriveFormat,
-                        DriveName = _value.Name,
-                        DriveSize = (_value.TotalSize / 1024 / 1024).ToString(),
-                        DriveFree = (_value.TotalFreeSpace / 1024 / 1024).ToString(),
-                        DriveSpent = ((_value.TotalSize - _value.TotalFreeSpace) / 1024 / 1024).ToString()
+                        DriveFormat = drive.DriveFormat,
+                        DriveName = drive.Name,
+                        DriveSize = (drive.TotalSize / 1024 / 1024).ToString(),
+                        DriveFree = (drive.TotalFreeSpace / 1024 / 1024).ToString(),
+                        DriveSpent = ((drive.TotalSize - drive.TotalFreeSpace) / 1024 / 1024).ToString()
                     };
                     diModelList.Add(diModel);
                 }
@@ -35,22 +35,22 @@ namespace RaldaZa.Framework.FileRecycle.Common
         public static DriveInfoModel GetDrive(string DriveName)
         {
             DriveInfo[] drives = DriveInfo.GetDrives();
-            foreach (DriveInfo _value in drives)
+            foreach (DriveInfo drive in drives)
             {
-                if (_value.DriveType == DriveType.Fixed && _value.IsReady)
+                if (drive.DriveType == DriveType.Fixed && drive.IsReady)
                 {
                     // Matches on the first letter of the drive name only, so DriveName is expected
                     // as a single letter such as "C"; returns null when no ready fixed drive
                     // matches.
-                    if (_value.Name.Substring(0, 1).ToUpper() == DriveName.ToUpper())
+                    if (drive.Name.Substring(0, 1).ToUpper() == DriveName.ToUpper())
                     {
                         DriveInfoModel diModel = new DriveInfoModel()
                         {
-                            DriveFormat = _value.DriveFormat,
-                            DriveName = _value.Name,
-                            DriveSize = (_value.TotalSize / 1024 / 1024).ToString(),
-                            DriveFree = (_value.TotalFreeSpace / 1024 / 1024).ToString(),
-                            DriveSpent = ((_value.TotalSize - _value.TotalFreeSpace) / 1024 / 1024).ToString()
+                            DriveFormat = drive.DriveFormat,
+                            DriveName = drive.Name,
+                            DriveSize = (drive.TotalSize / 1024 / 1024).ToString(),
+                            DriveFree = (drive.TotalFreeSpace / 1024 / 1024).ToString(),
+                            DriveSpent = ((drive.TotalSize - drive.TotalFreeSpace) / 1024 / 1024).ToString()
                         };
                         return diModel;
                     }
@@ -89,9 +89,9 @@ namespace RaldaZa.Framework.FileRecycle.Common
             {
                 ret += fi.Length;
             }
-            foreach (DirectoryInfo _di in di.GetDirectories())
+            foreach (DirectoryInfo subDirectory in di.GetDirectories())
             {
-                ret += getDirectorySize(_di.FullName);
+                ret += getDirectorySize(subDirectory.FullName);
             }
             return ret;
         }
@@ -104,17 +104,17 @@ namespace RaldaZa.Framework.FileRecycle.Common
         {
             DirectoryInfo di = new DirectoryInfo(path);
             if (!di.Exists) return false;
-            bool _isDelete = false;
+            bool isDeleted = false;
             try
             {
                 di.Delete(true);
-                _isDelete = true;
+                isDeleted = true;
             }
             catch
             {
-                _isDelete = false;
+                isDeleted = false;
             }
-            return _isDelete;
+            return isDeleted;
         }
 
         public static bool ClearDirectory(string path)
@@ -122,7 +122,7 @@ namespace RaldaZa.Framework.FileRecycle.Common
             DirectoryInfo dir = new DirectoryInfo(path);
             if (!dir.Exists) return false;
 
-            bool _isClear = false;
+            bool isCleared = false;
             try
             {
                 // Subfolders go first, then files; a failure stops the loop, leaving earlier items
@@ -133,13 +133,13 @@ namespace RaldaZa.Framework.FileRecycle.Common
                 foreach (var f in dir.GetFiles())
                     f.Delete();
                
-                _isClear = true;
+                isCleared = true;
             }
             catch
             {
-                _isClear = false;
+                isCleared = false;
             }
-            return _isClear;
+            return isCleared;
         }
     }
 }
