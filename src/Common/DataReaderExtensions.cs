@@ -33,7 +33,7 @@ namespace RaldaZa.Framework.FileRecycle.Common
                 }
                 // Unboxing cast, so the stored type must match T exactly; an Int32 column read as
                 // long throws and falls back to defValue.
-                return ((T)val);
+                return (T)val;
             }
             catch (Exception)
             {
@@ -118,8 +118,7 @@ namespace RaldaZa.Framework.FileRecycle.Common
                         // assigned directly.
                         if (info.PropertyType != val.GetType())
                         {
-                            object d = val.ConvertBasicType(info.PropertyType);
-                            info.SetValue(dest, d, null);
+                            info.SetValue(dest, val.ConvertBasicType(info.PropertyType), null);
                         }
                         else
                         {
@@ -142,7 +141,7 @@ namespace RaldaZa.Framework.FileRecycle.Common
         /// Reads only the first column of every row; a null returned by ToString on a DBNull gives
         /// an empty string.
         /// </summary>
-        public static List<string> ToStrList(this System.Data.IDataReader dr)
+        public static List<string> ToStrList(this IDataReader dr)
         {
             List<string> strList = new List<string>();
             while (dr.Read())
